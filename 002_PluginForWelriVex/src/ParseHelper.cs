@@ -272,16 +272,16 @@ namespace PluginForWelriVex
 
         /// <summary>
         /// Returns the first number found in str as text, or "" when there is none. For example,
-        /// "$12.99" gives "12.99", and "-3 left" gives "-3". Matching stops at the first character
-        /// that is not a digit or the single dot, so text between digit groups ends the number. A
-        /// null str throws, which callers here catch.
+        /// "$12.99" gives "12.99", and "-3 left" gives "-3". Thousands separators are dropped first,
+        /// so "$1,299.99" gives "1299.99"; any other character ends the number. A null str throws,
+        /// which callers here catch.
         /// </summary>
         private string GetFirstNum(string str)
         {
             // Optional sign, at least one digit, then an optional dot and optional further digits,
             // so "7." is also returned as "7.".
             string ss = @"([+-]?)\d+[.]?\d*";
-            MatchCollection mc = Regex.Matches(str, ss, RegexOptions.IgnorePatternWhitespace);
+            MatchCollection mc = Regex.Matches(str.Replace(",", ""), ss, RegexOptions.IgnorePatternWhitespace);
             if (mc.Count > 0)
             {
                 return mc[0].Value;

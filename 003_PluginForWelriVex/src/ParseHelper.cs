@@ -188,10 +188,10 @@ namespace PluginForWelriVex
         private string GetFirstNum(string str)
         {
             // The pattern takes an optional sign, then digits, then an optional dot and more
-            // digits. "$1,299.00" gives "1" because the comma ends the match, and "$12.50" gives
-            // "12.50".
+            // digits. Thousands separators are dropped first, so "$1,299.00" gives "1299.00", and
+            // "$12.50" gives "12.50".
             string pattern = "([+-]?)\\d+[.]?\\d*";
-            System.Text.RegularExpressions.MatchCollection matchs = System.Text.RegularExpressions.Regex.Matches(str, pattern, System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace);
+            System.Text.RegularExpressions.MatchCollection matchs = System.Text.RegularExpressions.Regex.Matches(str.Replace(",", ""), pattern, System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace);
             if (matchs.Count > 0)
             {
                 return matchs[0].Value;

@@ -6,8 +6,8 @@ using System.Text.RegularExpressions;
 namespace PluginForWelriVex
 {
     /// <summary>
-    /// This class exposes fixed plugin metadata, builds the search address and parses the first
-    /// shopping result of a returned page.
+    /// This class exposes fixed plugin metadata, builds the search address and parses the shopping
+    /// result at a given index of a returned page.
     /// </summary>
     public class ParseHelper
     {
@@ -71,9 +71,9 @@ namespace PluginForWelriVex
 
             try
             {
-                // Only the first result item under the element with id "rso" is read; if it is
-                // absent, an empty dictionary is returned.
-                HtmlNode node = html.DocumentNode.SelectSingleNode("//*[@id=\"rso\"]/li[1]");
+                // The zero-based index picks the result item under the element with id "rso"; if
+                // it is absent, an empty dictionary is returned.
+                HtmlNode node = html.DocumentNode.SelectSingleNode("//*[@id=\"rso\"]/li[" + (index + 1) + "]");
                 if (node == null)
                 {
                     return dictionary;
@@ -254,11 +254,12 @@ namespace PluginForWelriVex
         private string GetFirstNum(string str)
         {
             // The pattern matches an optional sign, then digits, an optional dot and more digits.
-            // For example, "-3.50 off" gives "-3.50".
+            // For example, "-3.50 off" gives "-3.50". Thousands separators are dropped first, so
+            // "$1,299.99" gives "1299.99".
             String reg = "([+-]?)\\d+[.]?\\d*";
             // The pattern has no whitespace, so IgnorePatternWhitespace has no effect. A null str
             // throws, and callers catch that inside their own try blocks.
-            MatchCollection mc = Regex.Matches(str, reg, RegexOptions.IgnorePatternWhitespace);
+            MatchCollection mc = Regex.Matches(str.Replace(",", ""), reg, RegexOptions.IgnorePatternWhitespace);
             if (mc.Count > 0)
             {
                 return mc[0].Value;

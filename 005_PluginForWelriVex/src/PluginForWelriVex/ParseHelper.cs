@@ -360,8 +360,8 @@ namespace PluginForWelriVex
                                                                 String HtmlClass5 = att5.Value;
                                                                 if (HtmlClass5.Trim() == "price-current")
                                                                 {
-                                                                    // For "$1,299.99" this gives "1" because the comma
-                                                                    // stops the match; "$89.99" gives "89.99".
+                                                                    // For "$1,299.99" this gives "1299.99" and "$89.99"
+                                                                    // gives "89.99".
                                                                     dic.Add("Price", GetFirstNum(cNode5.InnerText));
                                                                 }
 
@@ -414,8 +414,8 @@ namespace PluginForWelriVex
         }
 
         /// <summary>
-        /// Returns the first signed integer or decimal in str, or an empty string when none; a null
-        /// str makes Regex.Matches throw.
+        /// Returns the first signed integer or decimal in str, thousands separators dropped, or an
+        /// empty string when none; a null str makes Replace throw.
         /// </summary>
         private string GetFirstNum(string str)
         {
@@ -423,7 +423,7 @@ namespace PluginForWelriVex
             // The dot and the digits after it are optional, so "12." and "3.50" match whole, while
             // a leading ".5" gives "5".
             string RegStr = "([+-]?)\\d+[.]?\\d*";
-            MatchCollection mc = Regex.Matches(str, RegStr, RegexOptions.IgnorePatternWhitespace);
+            MatchCollection mc = Regex.Matches(str.Replace(",", ""), RegStr, RegexOptions.IgnorePatternWhitespace);
             if (mc.Count > 0)
                 return mc[0].Value;
             else
