@@ -118,7 +118,7 @@ namespace Upgrade
             string tempPhysicalPath = string.Empty;
             try
             {
-                tempPhysicalPath = Environment.GetEnvironmentVariable("TEMP");
+                tempPhysicalPath = Environment.GetEnvironmentVariable("TEMP") ?? throw new DirectoryNotFoundException("TEMP is not set");
             }
             catch (Exception ex)
             {
