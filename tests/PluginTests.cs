@@ -68,6 +68,7 @@ namespace Tests
             AssertResult(plugin.Parser(page, 1), "http://www.google.com.hk/i1.jpg", "http://www.google.com.hk/d1", "24.99", "87");
             Assert.Empty(plugin.Parser(page, 2));
             Assert.EndsWith("&q=usb+cable", plugin.GetUrl("usb cable"));
+            Assert.EndsWith("&q=AT%26T+cable", plugin.GetUrl("AT&T cable"));
         }
 
         [Fact]

@@ -261,13 +261,13 @@ namespace PluginForWelriVex
         }
 
         /// <summary>
-        /// Builds the search link by appending the product name to the query. Spaces in the whole
-        /// result become '+', for example "usb cable" gives "...field-keywords=usb+cable". No other
-        /// character is escaped.
+        /// Builds the search link by appending the URL-encoded product name to the query. Spaces
+        /// become '+', for example "usb cable" gives "...field-keywords=usb+cable", and "AT&T" gives
+        /// "AT%26T".
         /// </summary>
         public string GetUrl(string ProductName)
         {
-            return (SEARCHURL + ProductName).Replace(" ", "+");
+            return (SEARCHURL + System.Web.HttpUtility.UrlEncode(ProductName)).Replace(" ", "+");
         }
 
         /// <summary>

@@ -176,10 +176,9 @@ namespace PluginForWelriVex
 
         public string GetUrl(string ProductName)
         {
-            // The replacement runs after the search address is joined, so spaces anywhere in the
-            // whole address become underscores, not only those in the product name. The name is
-            // not otherwise encoded.
-            return (SEARCHURL + ProductName).Replace(" ", "_");
+            // Spaces in the product name become underscores, and the name is then URL-encoded,
+            // so "usb cable" gives "?q=usb_cable" and "AT&T" gives "?q=AT%26T".
+            return SEARCHURL + Uri.EscapeDataString(ProductName.Replace(" ", "_"));
         }
 #endregion
 

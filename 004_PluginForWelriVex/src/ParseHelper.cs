@@ -248,7 +248,7 @@ namespace PluginForWelriVex
 
         public string GetUrl(string ProductName)
         {
-            return (SEARCHURL + ProductName).Replace(" ", "+");
+            return (SEARCHURL + HttpUtility.UrlEncode(ProductName)).Replace(" ", "+");
         }
 
         private string GetFirstNum(string str)

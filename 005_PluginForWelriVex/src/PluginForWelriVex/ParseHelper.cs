@@ -177,10 +177,10 @@ namespace PluginForWelriVex
                                                             // pos_right becomes -2 and Substring throws, so
                                                             // ImgUrl is skipped rather than falling back to src.
                                                             int pos_right = styleTmp.IndexOf(")", pos_left) - 1;
-                                                            // For "background:url(a.jpg)" this takes "a.jpg";
-                                                            // quotes inside the parentheses are kept as they
-                                                            // are.
-                                                            imageUrl = styleTmp.Substring(pos_left, (pos_right - pos_left + 1));
+                                                            // For "background:url(a.jpg)" and "url('a.jpg')"
+                                                            // this takes "a.jpg"; quotes around the address
+                                                            // are dropped.
+                                                            imageUrl = styleTmp.Substring(pos_left, (pos_right - pos_left + 1)).Trim('\'', '"');
 
                                                         }
                                                         // Falls back to the src attribute when the style
@@ -399,15 +399,15 @@ namespace PluginForWelriVex
         }
 
         /// <summary>
-        /// Only spaces are encoded, as %20; other characters such as &amp; or # go into the query
-        /// unchanged and can split or cut it.
+        /// The product name is URL-encoded, so spaces become %20 and characters such as &amp; or #
+        /// cannot split or cut the query.
         /// </summary>
         public string GetUrl(string ProductName)
         {
 
 
 
-            string Url = SEARCHURL + ProductName;
+            string Url = SEARCHURL + Uri.EscapeDataString(ProductName);
             // "usb cable" gives the search link ending in Description=usb%20cable.
             return Url.Replace(" ", "%20");
 
