@@ -18,14 +18,14 @@ namespace Upgrade
             Dictionary<string, string> valuesDictionary=null)
         {
             StringBuilder urlBuffer = new StringBuilder(128);
-            urlBuffer.Append("ProductName=" + ProductName);
-            urlBuffer.Append("&Version=" + Version);
+            urlBuffer.Append("ProductName=" + WebUtility.UrlEncode(ProductName));
+            urlBuffer.Append("&Version=" + WebUtility.UrlEncode(Version));
             if (valuesDictionary != null)
             {
                 string[] keyList=valuesDictionary.Keys.ToArray();
                 foreach (string key in keyList)
                 {
-                    urlBuffer.Append("&" + key + "=" + valuesDictionary[key]);
+                    urlBuffer.Append("&" + WebUtility.UrlEncode(key) + "=" + WebUtility.UrlEncode(valuesDictionary[key]));
                 }
             }
 
@@ -62,14 +62,14 @@ namespace Upgrade
             req.ContentType = "application/x-www-form-urlencoded";//请求采用表单方式POST
             req.ContentLength = PostData.Length;                  //指定发送数据的字节大小
             // 创建Stream对象，获得HTTP请求的输出流
-            Stream newStream = req.GetRequestStream();
+            using Stream newStream = req.GetRequestStream();
             // 使用Write方法向请求中写入参数和用户编码         
             newStream.Write(PostData, 0, PostData.Length);
             newStream.Close();// 关闭此数据流对象
             // 通过GetResponse方法得到响应对象
-            WebResponse resp = req.GetResponse();
+            using WebResponse resp = req.GetResponse();
             // 实例化 StreamReader 类对象
-            StreamReader sReader = new StreamReader(resp.GetResponseStream(), Encoding.UTF8);
+            using StreamReader sReader = new StreamReader(resp.GetResponseStream(), Encoding.UTF8);
             //返回页面HTML代码
             string str = sReader.ReadToEnd();
             sReader.Close();
@@ -81,7 +81,7 @@ namespace Upgrade
         {
             try
             {
-                string data = "v=" + verstionCode;
+                string data = "v=" + WebUtility.UrlEncode(verstionCode);
                 string str = HttpPost(httpUrl, data); 
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(str);
@@ -137,14 +137,14 @@ namespace Upgrade
             try
             {
                 HttpWebRequest httpWebRequest = WebRequest.Create(url) as HttpWebRequest;
-                WebResponse webResponse = httpWebRequest.GetResponse();
+                using WebResponse webResponse = httpWebRequest.GetResponse();
 
                 string contentType = webResponse.ContentType;
                 if (contentType.ToLower().StartsWith("text/"))
                 {
                     byte[] buffer = new byte[1024];
-                    Stream outStream = tempff.Create();
-                    Stream inStream = webResponse.GetResponseStream();
+                    using Stream outStream = tempff.Create();
+                    using Stream inStream = webResponse.GetResponseStream();
 
                     int l;
                     do
