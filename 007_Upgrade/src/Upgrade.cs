@@ -31,9 +31,8 @@ namespace Upgrade
 
             try
             {                
-                string strPostUrl = urlBuffer.ToString();
                 //向后台请求
-                string str = HttpPost(updateUrl, strPostUrl);
+                string str = HttpPost(updateUrl, urlBuffer.ToString());
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(str);
                 XmlElement root = doc.DocumentElement;
@@ -77,11 +76,11 @@ namespace Upgrade
             return TextToXml(str);
         }
 
-        public static void CheckAmtUpgrade(string httpUrl, string verstionCode)
+        public static void CheckAmtUpgrade(string httpUrl, string versionCode)
         {
             try
             {
-                string data = "v=" + WebUtility.UrlEncode(verstionCode);
+                string data = "v=" + WebUtility.UrlEncode(versionCode);
                 string str = HttpPost(httpUrl, data); 
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(str);
@@ -120,19 +119,19 @@ namespace Upgrade
             {
                 tempPhysicalPath = Environment.GetEnvironmentVariable("TEMP") ?? throw new DirectoryNotFoundException("TEMP is not set");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 tempPhysicalPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AIAmtlit");
                 DirectoryInfo tempDir = new DirectoryInfo(tempPhysicalPath);
                 tempDir.Create();
             }
 
-            string ttf = Path.Combine(tempPhysicalPath, "amtlit.dll");
-            string nnf = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "amtlit.dll");
-            FileInfo tempff = new FileInfo(ttf);
-            if(tempff.Exists)
+            string tempDllPath = Path.Combine(tempPhysicalPath, "amtlit.dll");
+            string dllPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "amtlit.dll");
+            FileInfo tempFile = new FileInfo(tempDllPath);
+            if(tempFile.Exists)
             {
-                tempff.Delete();
+                tempFile.Delete();
             }
             try
             {
@@ -143,7 +142,7 @@ namespace Upgrade
                 if (contentType.ToLower().StartsWith("text/"))
                 {
                     byte[] buffer = new byte[1024];
-                    using Stream outStream = tempff.Create();
+                    using Stream outStream = tempFile.Create();
                     using Stream inStream = webResponse.GetResponseStream();
 
                     int l;
@@ -160,17 +159,17 @@ namespace Upgrade
                     outStream.Close();
 
 
-                    FileInfo currentff = new FileInfo(nnf);
-                    if (currentff.Exists)
+                    FileInfo currentFile = new FileInfo(dllPath);
+                    if (currentFile.Exists)
                     {
-                        currentff.Delete();
+                        currentFile.Delete();
                     }
-                    File.Move(ttf, nnf);
+                    File.Move(tempDllPath, dllPath);
 
                     return;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {             
             }
             return;
