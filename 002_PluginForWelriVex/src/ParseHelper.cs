@@ -89,7 +89,7 @@ namespace PluginForWelriVex
                                     HtmlNode imgNode = node.SelectSingleNode("a[1]/img[1]");
                                     // A missing img or src attribute throws a null reference,
                                     // which the empty catch turns into no ImgUrl entry.
-                                    string imgURL = imgNode.Attributes["src"].Value as string;
+                                    string imgURL = imgNode.Attributes["src"].Value;
                                     dictionary.Add("ImgUrl", imgURL);
                                 }
                                 catch { }
@@ -98,7 +98,7 @@ namespace PluginForWelriVex
                                 try
                                 {
                                     HtmlNode aURLNode = node.SelectSingleNode("a[1]");
-                                    string url = aURLNode.Attributes["href"].Value as string;
+                                    string url = aURLNode.Attributes["href"].Value;
                                     dictionary.Add("DetailUrl", url);
                                 }
                                 catch { }
@@ -129,7 +129,7 @@ namespace PluginForWelriVex
                                 HtmlNode reviewsNode = node.SelectSingleNode("li[1]/span[2]/a[1]");
                                 try
                                 {
-                                    string reviewUrl = reviewsNode.Attributes["href"].Value as string;
+                                    string reviewUrl = reviewsNode.Attributes["href"].Value;
                                     dictionary.Add("ReviewsUrl", reviewUrl);
                                 }
                                 catch { }
@@ -154,8 +154,8 @@ namespace PluginForWelriVex
                                             switch (dataAttributes.Value.Trim())
                                             {
                                                 case "newPrice":
-                                                    HtmlNodeCollection priceNodeCollestion = dataNode.ChildNodes;
-                                                    foreach (HtmlNode priceNode in priceNodeCollestion)
+                                                    HtmlNodeCollection priceNodeCollection = dataNode.ChildNodes;
+                                                    foreach (HtmlNode priceNode in priceNodeCollection)
                                                     {
                                                         if (priceNode.NodeType == HtmlNodeType.Element)
                                                         {
@@ -167,10 +167,10 @@ namespace PluginForWelriVex
                                                                     case "price addon":
                                                                         try
                                                                         {
-                                                                            string rice = priceNode.InnerText;
+                                                                            string price = priceNode.InnerText;
                                                                             // If a Price was already stored from another block,
                                                                             // this Add throws and the earlier value is kept.
-                                                                            dictionary.Add("Price", GetFirstNum(rice));
+                                                                            dictionary.Add("Price", GetFirstNum(price));
                                                                         }
                                                                         catch { }
                                                                         break;
@@ -201,7 +201,7 @@ namespace PluginForWelriVex
                                                                             catch { }
                                                                             try
                                                                             {
-                                                                                string str = evaluationNumANode.Attributes["href"].Value as string;
+                                                                                string str = evaluationNumANode.Attributes["href"].Value;
                                                                                 dictionary.Add("ReviewsUrl", str);
                                                                             }
                                                                             catch { }
