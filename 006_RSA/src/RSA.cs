@@ -26,7 +26,7 @@ namespace RSA
         {
             try
             {
-                return RSAEncrypty(sourceText, lpublicKey);
+                return RSAEncrypt(sourceText, lpublicKey);
             }
             catch (Exception ex)
             {
@@ -43,7 +43,7 @@ namespace RSA
            
             try
             {
-                return RSAEncrypty(sourceText, dpublicKey);
+                return RSAEncrypt(sourceText, dpublicKey);
             }
             catch (Exception ex)
             {
@@ -57,7 +57,7 @@ namespace RSA
         /// <param name="sourceText">字符串字符串</param>
         /// <param name="key">机密.鍵的字符串</param>
         /// <returns>加密后的数据</returns>
-        private static string RSAEncrypty(string sourceText, string key)
+        private static string RSAEncrypt(string sourceText, string key)
         {
             try
             {
