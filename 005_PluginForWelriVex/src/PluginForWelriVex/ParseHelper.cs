@@ -161,14 +161,14 @@ namespace PluginForWelriVex
                                                     {
                                                         string imageUrl = string.Empty;
 
-                                                        // If the entry has no img child, aTag is null and
+                                                        // If the entry has no img child, imgTag is null and
                                                         // the catch below drops ImgUrl.
-                                                        HtmlNode aTag = cNode2.SelectSingleNode("img[1]");
+                                                        HtmlNode imgTag = cNode2.SelectSingleNode("img[1]");
 
-                                                        HtmlAttribute aHref = aTag.Attributes["style"];
-                                                        if (aHref != null && aHref.Value.Contains("url("))
+                                                        HtmlAttribute styleAttribute = imgTag.Attributes["style"];
+                                                        if (styleAttribute != null && styleAttribute.Value.Contains("url("))
                                                         {
-                                                            string styleTmp = aHref.Value;
+                                                            string styleTmp = styleAttribute.Value;
 
                                                             // Four is the length of "url(", so pos_left points
                                                             // at the first character inside the parentheses.
@@ -188,8 +188,8 @@ namespace PluginForWelriVex
                                                         // ImgUrl.
                                                         if (imageUrl.Trim() == "")
                                                         {
-                                                            HtmlAttribute aHref2 = aTag.Attributes["src"];
-                                                            imageUrl = aHref2.Value;
+                                                            HtmlAttribute srcAttribute = imgTag.Attributes["src"];
+                                                            imageUrl = srcAttribute.Value;
 
                                                         }
                                                         // Dictionary.Add throws on a repeated key, so a
@@ -211,8 +211,7 @@ namespace PluginForWelriVex
                                                 case "itemRating":
                                                     try
                                                     {
-                                                        string ReviewsNum = string.Empty;
-                                                        ReviewsNum = cNode2.InnerText;
+                                                        string ReviewsNum = cNode2.InnerText;
                                                         // Takes the first number in the rating text, so
                                                         // "(123)" gives "123"; text with no digits gives an
                                                         // empty string, still stored.
