@@ -190,10 +190,10 @@ namespace PluginForWelriVex
             // digits. Thousands separators are dropped first, so "$1,299.00" gives "1299.00", and
             // "$12.50" gives "12.50".
             string pattern = "([+-]?)\\d+[.]?\\d*";
-            System.Text.RegularExpressions.MatchCollection matchs = System.Text.RegularExpressions.Regex.Matches(str.Replace(",", ""), pattern, System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace);
-            if (matchs.Count > 0)
+            System.Text.RegularExpressions.MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(str.Replace(",", ""), pattern, System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace);
+            if (matches.Count > 0)
             {
-                return matchs[0].Value;
+                return matches[0].Value;
             }
             else
             {

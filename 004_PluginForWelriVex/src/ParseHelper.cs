@@ -200,7 +200,7 @@ namespace PluginForWelriVex
                                                                            }
                                                                            dictionary.Add("ReviewsUrl", ReviewsUrl);
                                                                        }
-                                                                       catch (Exception e)
+                                                                       catch (Exception)
                                                                        {
                                                                            
                                                                            
@@ -212,7 +212,7 @@ namespace PluginForWelriVex
                                                                            // For example, "87 reviews" gives "87".
                                                                            dictionary.Add("ReviewsNum", GetFirstNum(RevNum));
                                                                        }
-                                                                       catch (Exception e)
+                                                                       catch (Exception)
                                                                        {
                                                                            
                                                                        }
